@@ -36,7 +36,7 @@ namespace MonProverbs
         public static Library Load()
         {
             using StreamReader document = new(
-                Assembly.GetExecutingAssembly().GetManifestResourceStream("proverbs.json")!);
+                Assembly.GetExecutingAssembly().GetManifestResourceStream("proverbs.json"));
             Library library = new JavaScriptSerializer().Deserialize<Library>(document.ReadToEnd());
             foreach (Proverb proverb in library.proverbs)
                 proverb.SearchText = Searchable(proverb.text);
@@ -81,7 +81,7 @@ namespace MonProverbs
         }
 
         public static string[] Parts(Proverb proverb) =>
-            proverb.text.Split((char[])null!, StringSplitOptions.RemoveEmptyEntries);
+            proverb.text.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
 
         /// <summary>
         /// A Fisher-Yates shuffle on a copy, so proverbs keeps its file order. The same seed always

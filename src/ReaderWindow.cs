@@ -122,7 +122,7 @@ namespace MonProverbs
         {
             DateTime date = (earlierDate ?? DateTime.Today).AddDays(offset);
             // null means today. Stepping back up to today clears it, which disables NextDay.
-            earlierDate = date < DateTime.Today ? (DateTime?)date : null;
+            earlierDate = date < DateTime.Today ? date : null;
             Text("Status").Text = "";
             RefreshReading();
         }
