@@ -88,12 +88,12 @@ namespace MonProverbs
                 Text("WidgetDate").Text = date.ToString("D", CultureInfo.CurrentCulture);
             }
             Window.Title = savedCollection ? "Mon Proverbs · Saved widget" : "Mon Proverbs · Daily widget";
-            TextBlock widget = Text("WidgetText");
+            TextBlock widgetText = Text("WidgetText");
             // The widget font is used only for proverb text. The English hint uses Segoe UI.
-            widget.FontFamily = proverb == null ? new FontFamily("Segoe UI") :
+            widgetText.FontFamily = proverb == null ? new FontFamily("Segoe UI") :
                 (FontFamily)Window.FindResource("WidgetMonFont");
-            widget.FontSize = proverb == null ? 15 : 24;
-            widget.Text = proverb == null ? "Save a proverb in the library to see it here."
+            widgetText.FontSize = proverb == null ? 15 : 24;
+            widgetText.Text = proverb == null ? "Save a proverb in the library to see it here."
                 : proverb.text;
             ((Button)Window.FindName("Copy")).IsEnabled = proverb != null;
             // The status clears only when the proverb or day changes, so "Proverb copied."
